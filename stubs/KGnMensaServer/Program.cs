@@ -98,7 +98,7 @@ namespace KGnMensaServer
         {
             string[] filtros = Params.Select(Texto).Concat(new[] { CommandText }).ToArray();
             List<string> encontrados = Registros(ProviderName).Where(r => filtros.All(r.Contains)).ToList();
-            if (Count >= 0 && encontrados.Count > Count)
+            if (Count >= 0)
             {
                 encontrados = encontrados.Take(Count).ToList();
             }
