@@ -70,18 +70,10 @@ namespace KGnMensaBD
                     return dato;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                object dato = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (dato == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return dato;
-                }
+                // Not retried: the server may already have applied the delta.
+                throw (new COMException(e.GetType().FullName + Message));
             }
             catch (Exception e)
             {
@@ -307,8 +299,11 @@ namespace KGnMensaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the previous one; Dispose only
-            // releases the channel held at that moment.
+            // The previous channel may be faulted, which only allows Abort.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KGnMensaBD.ServiceReference.IKGnMensaWCF>(valueA, valueB).Channel;
         }
 
@@ -543,14 +538,10 @@ namespace KGnMensaBD
                 pDataOUT = pDat;
                 return value;
 			}
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] pArrPrograma1 = (object[])pDataIN;
-                object[] pDat;
-                int value = com.EjecutarSQL(pArrPrograma1, out pDat, out pStError);
-                pDataOUT = pDat;
-                return value;
+                // Not retried: the server may already have executed the statement.
+                throw (new COMException(e.GetType().FullName + "  " + Message));
 			}
             catch (Exception e)
             {

@@ -229,11 +229,24 @@ namespace KGnMensaBD.Tests
             int recsOut;
             object parametros = DBNull.Value;
             Assert.Equal("r16", mensa.AS_GetRecords("T16", -1, out recsOut, 0, "", ref parametros, ref ownerData));
+        }
+
+        // Under Mono a closed host shows as a TimeoutException, after which the server may already
+        // have done the write, so it is not sent again.
+        [Fact]
+        public void TrasUnTimeout_NoReenviaLasEscrituras()
+        {
+            KGnMensa mensa = KGnMensaTests.Conectar(Puerto);
             Reabrir();
             object datosSalida;
             string txtError;
-            Assert.Equal(0, mensa.EjecutarSQL(new object[] { "SELECT ?", "v" }, out datosSalida, out txtError));
-            Assert.Equal(new object[] { "v" }, (object[])datosSalida);
+            COMException e = Assert.Throws<COMException>(() => mensa.EjecutarSQL(new object[] { "SELECT ?", "v" }, out datosSalida, out txtError));
+            Assert.Contains("ingrese nuevamente", e.Message);
+            mensa = KGnMensaTests.Conectar(Puerto);
+            Reabrir();
+            int errores;
+            e = Assert.Throws<COMException>(() => mensa.AS_ApplyUpdates("T17", "r17", 0, out errores, ref ownerData));
+            Assert.Contains("ingrese nuevamente", e.Message);
         }
 
         [Fact]
