@@ -38,7 +38,7 @@ namespace KGnMensaBD
 
             try
             {
-                object dato = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object dato = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply is turned into DBNull so the COM client receives a variant it can
                 // test, not an empty reference.
                 if (dato == null)
@@ -60,7 +60,7 @@ namespace KGnMensaBD
                 // Set_Appserver and ProgramLogin calls, then the call is retried once; a second
                 // failure is not caught here and reaches the client as it is.
                 InicializaServer();
-                object dato = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object dato = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (dato == null)
                 {
                     return System.DBNull.Value;
