@@ -439,9 +439,8 @@ namespace KGnMensaBD
             {
                 // The cast sits inside the try, so a wrong argument type comes back as a generic
                 // COMException carrying the type name.
-                object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDat;
-                com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDat);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDat);
                 pDataOUT = pDat;
 
             }
@@ -467,9 +466,7 @@ namespace KGnMensaBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pDataIN;
-                int value = com.GenerarRMT(pArrPrograma1);
-                return value;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -493,8 +490,7 @@ namespace KGnMensaBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pDataIN;
-                com.AsignaEmpresa(pArrPrograma1);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -518,9 +514,8 @@ namespace KGnMensaBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pDataIN;
                 object[] pDat;
-                int value = com.EjecutarSQL(pArrPrograma1, out pDat, out pStError);
+                int value = com.EjecutarSQL((object[])pDataIN, out pDat, out pStError);
                 pDataOUT = pDat;
                 return value;
             }
@@ -531,10 +526,8 @@ namespace KGnMensaBD
             catch (CommunicationException)
             {
 				InicializaServer();
-				// The cast is repeated because the local from the try block is out of scope here.
-				object[] pArrPrograma1 = (object[])pDataIN;
                 object[] pDat;
-                int value = com.EjecutarSQL(pArrPrograma1, out pDat, out pStError);
+                int value = com.EjecutarSQL((object[])pDataIN, out pDat, out pStError);
                 pDataOUT = pDat;
                 return value;
 			}
